@@ -81,5 +81,25 @@ namespace YellowPagesCrawler
 			Assert.Single(GetPageUrls(yellowBook, "http://www.yellowbook.com/", YellowBookPage));
 		}
 
+		[Fact]
+		public void SuperPagesDebugDumpsShortPages()
+		{
+			string old = Directory.GetCurrentDirectory();
+			string dir = Directory.CreateTempSubdirectory().FullName;
+			Directory.SetCurrentDirectory(dir);
+			try
+			{
+				SuperPages site = new SuperPages();
+				site.Debug = true;
+				site.ParseContent(SuperPagesPage);
+				Assert.Equal(SuperPagesPage, File.ReadAllText(Path.Combine(dir, "debug1.html")));
+				Assert.Equal("2", File.ReadAllText(Path.Combine(dir, "debug1.log")));
+			}
+			finally
+			{
+				Directory.SetCurrentDirectory(old);
+				Directory.Delete(dir, true);
+			}
+		}
 	}
 }

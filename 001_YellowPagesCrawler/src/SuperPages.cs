@@ -169,8 +169,8 @@ namespace YellowPagesCrawler
 			// numbered by a counter that rises per dump.
 			if( debug && list.Count<entriesPerPage )
 			{
-				System.IO.File.WriteAllText(string.Format("{0}\\debug{1}.html", System.Environment.CurrentDirectory, ++debugLogIndex), content);
-				System.IO.File.WriteAllText(string.Format("{0}\\debug{1}.log", System.Environment.CurrentDirectory, debugLogIndex), list.Count.ToString() );
+				System.IO.File.WriteAllText(System.IO.Path.Combine(System.Environment.CurrentDirectory, string.Format("debug{0}.html", ++debugLogIndex)), content);
+				System.IO.File.WriteAllText(System.IO.Path.Combine(System.Environment.CurrentDirectory, string.Format("debug{0}.log", debugLogIndex)), list.Count.ToString() );
 			}
 			
 			#endregion
