@@ -3,6 +3,7 @@
 // listings of a file, a line each: Category|Name|Phone|Address|City|State|Zipcode|Email|Website|Fax
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -37,7 +38,7 @@ namespace YellowPagesCrawler
 			if( !superPages && url.Host != "www.yellowbook.com" )
 				return null;
 
-			var query = HttpUtility.ParseQueryString(url.Query);
+			NameValueCollection query = HttpUtility.ParseQueryString(url.Query);
 			string term = query[superPages ? "C" : "what"] ?? "";
 			int perPage = superPages ? 15 : 10;
 			int first = superPages ? Convert.ToInt32(query["PI"] ?? "0") : (Convert.ToInt32(query["page"] ?? "1") - 1) * perPage;
