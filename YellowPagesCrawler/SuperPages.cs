@@ -130,10 +130,10 @@ namespace YellowPagesCrawler
 				{
 					//get fax
 					string fax = "";
-					Match faxMatch = Regex.Match(m.Groups["possible_fax"].Value,"<br>(?<fax>[\\d-() ]+)\\s*\\(fax\\)");
-					if(faxMatch.Success)
+					Match fieldMatch = Regex.Match(m.Groups["possible_fax"].Value,"<br>(?<fax>[\\d-() ]+)\\s*\\(fax\\)");
+					if(fieldMatch.Success)
 					{
-						fax = faxMatch.Groups["fax"].Value.Trim();
+						fax = fieldMatch.Groups["fax"].Value.Trim();
 					}
 					
 					//get address and city
@@ -142,19 +142,19 @@ namespace YellowPagesCrawler
 					// The greedy .* splits at the last comma, so "12 Main St, Suite 4, Dallas"
 					// gives address "12 Main St, Suite 4" and city "Dallas"; with no comma the
 					// whole text stays as city and address is empty.
-					faxMatch = Regex.Match(m.Groups["address_city"].Value,"(?<address>.*),(?<city>.+)");
-					if(faxMatch.Success)
+					fieldMatch = Regex.Match(m.Groups["address_city"].Value,"(?<address>.*),(?<city>.+)");
+					if(fieldMatch.Success)
 					{
-						address = faxMatch.Groups["address"].Value.Trim();
-						city = faxMatch.Groups["city"].Value.Trim();
+						address = fieldMatch.Groups["address"].Value.Trim();
+						city = fieldMatch.Groups["city"].Value.Trim();
 					}
 
 					//get website
 					string website = "";
-					faxMatch = Regex.Match(c,"<a class=\"url\"[^<>]*>(?<website>http:\\/\\/[\\w\\.]+)<\\/a>");
-					if(faxMatch.Success)
+					fieldMatch = Regex.Match(c,"<a class=\"url\"[^<>]*>(?<website>http:\\/\\/[\\w\\.]+)<\\/a>");
+					if(fieldMatch.Success)
 					{
-						website = faxMatch.Groups["website"].Value.Trim();
+						website = fieldMatch.Groups["website"].Value.Trim();
 					}
 					
 					// An e-mail is built only when both name and domain parts are non-empty,
